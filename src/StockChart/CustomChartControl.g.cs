@@ -1,0 +1,12 @@
+namespace StockChart {
+    
+    /// <summary>
+    /// CustomChartControl
+    /// </summary>
+    public partial class CustomChartControl : System.Windows.Controls.UserControl {
+        
+        public CustomChartControl() {
+            this.InitializeComponent();
+        }
+    }
+}
