@@ -739,6 +739,78 @@ namespace StockChart
             lineStudy.WatchAble = true;
         }
 
+        // add line study
+        private void AddLineStudy(object sender, RoutedEventArgs e)
+        {
+            // The menu item's Name picks the study; a picture's path goes to the study with it.
+            LineStudy.StudyTypeEnum studyType;
+            object[] args = null;
+            switch (((MenuItem)sender).Name)
+            {
+                case "lsEllipse":
+                    studyType = LineStudy.StudyTypeEnum.Ellipse;
+                    break;
+                case "lsRectangle":
+                    studyType = LineStudy.StudyTypeEnum.Rectangle;
+                    break;
+                case "lsErrorChannel":
+                    studyType = LineStudy.StudyTypeEnum.ErrorChannel;
+                    break;
+                case "lsFibonacciArcs":
+                    studyType = LineStudy.StudyTypeEnum.FibonacciArcs;
+                    break;
+                case "lsFibonacciFan":
+                    studyType = LineStudy.StudyTypeEnum.FibonacciFan;
+                    break;
+                case "lsFibonacciRetracements":
+                    studyType = LineStudy.StudyTypeEnum.FibonacciRetracements;
+                    break;
+                case "lsFibonacciTimeZones":
+                    studyType = LineStudy.StudyTypeEnum.FibonacciTimeZones;
+                    break;
+                case "lsGannFan":
+                    studyType = LineStudy.StudyTypeEnum.GannFan;
+                    break;
+                case "lsQuandrantLines":
+                    studyType = LineStudy.StudyTypeEnum.QuadrantLines;
+                    break;
+                case "lfRaffRegression":
+                    studyType = LineStudy.StudyTypeEnum.RaffRegression;
+                    break;
+                case "lsTironeLevels":
+                    studyType = LineStudy.StudyTypeEnum.TironeLevels;
+                    break;
+                case "lsSpeedLines":
+                    studyType = LineStudy.StudyTypeEnum.SpeedLines;
+                    break;
+                case "lsTrendLine":
+                    studyType = LineStudy.StudyTypeEnum.TrendLines;
+                    break;
+                case "lsHorizontalLine":
+                    studyType = LineStudy.StudyTypeEnum.HorizontalLine;
+                    break;
+                case "lsVertical":
+                    studyType = LineStudy.StudyTypeEnum.VerticalLine;
+                    break;
+                case "lsStaticText":
+                    studyType = LineStudy.StudyTypeEnum.StaticText;
+                    break;
+                case "miImageFromFile":
+                    OpenFileDialog ofDlg = new OpenFileDialog();
+                    ofDlg.Filter = "Images (*.png; *.jpg; *.jpeg; *.gif; *.bmp)|*.png;*.jpg;*.jpeg;*.gif;*.bmp";
+                    ofDlg.RestoreDirectory = true;
+                    if (ofDlg.ShowDialog() != true)
+                        return;
+                    studyType = LineStudy.StudyTypeEnum.ImageObject;
+                    args = new object[] { ofDlg.FileName };
+                    break;
+                default:
+                    return;
+            }
+
+            _stockChartX.CreateLineStudy(studyType, Guid.NewGuid().ToString(), Brushes.Red, 0, args);
+        }
+
         // display titles
         private void miDisplayPanelTitles_Click(object sender, RoutedEventArgs e)
         {
