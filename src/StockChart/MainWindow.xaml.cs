@@ -701,7 +701,19 @@ namespace StockChart
 
         private void showGridLines_Click(object sender, RoutedEventArgs e)
         {
+            if (sender == showxlines)
+                _stockChartX.XGrid = !_stockChartX.XGrid;
+            else
+                _stockChartX.YGrid = !_stockChartX.YGrid;
             _stockChartX.Update();
+        }
+
+        // antialiasing
+        private void antialiasing_Click(object sender, RoutedEventArgs e)
+        {
+            MenuItem mi = (MenuItem)sender;
+            mi.IsChecked = !mi.IsChecked;
+            _stockChartX.Antialiasing = mi.IsChecked;
         }
 
         private void threeDStyle_Click(object sender, RoutedEventArgs e)
@@ -983,6 +995,22 @@ namespace StockChart
                 _stockChartX.GridStroke = new SolidColorBrush(dlg.CurrentColor);
             };
             dlg.Title = "Grid Color";
+            dlg.ShowDialog();
+            _stockChartX.Update();
+        }
+
+        private void miInfoPanelBackground_Click(object sender, RoutedEventArgs e)
+        {
+            ColorDialog dlg = new ColorDialog {
+                Owner = this,
+                CurrentColor = ((SolidColorBrush)_stockChartX.InfoPanelLabelsBackground).Color
+            };
+
+            dlg.OnOK += delegate(object o, EventArgs args) {
+                _stockChartX.InfoPanelLabelsBackground = new SolidColorBrush(dlg.CurrentColor);
+                _stockChartX.InfoPanelValuesBackground = new SolidColorBrush(dlg.CurrentColor);
+            };
+            dlg.Title = "Info Panel Background";
             dlg.ShowDialog();
             _stockChartX.Update();
         }
@@ -1621,9 +1649,18 @@ namespace StockChart
         {
             _stockChartX.Update();
         }
+        // themes
+        private void miThemes_Click(object sender, RoutedEventArgs e)
+        {
+            ThemesDlg dlg = new ThemesDlg(this);
+            dlg.Owner = this;
+            dlg.ShowDialog();
+        }
+
         // apply theme
         public void ApplyTheme(int nTheme)
         {
+            _stockChartX.Theme = nTheme;
             switch (nTheme)
             {
                 case 0:     // BlackGloss

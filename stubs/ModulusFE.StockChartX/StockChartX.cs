@@ -71,6 +71,8 @@ namespace ModulusFE
 			FontForeground = new SolidColorBrush(Colors.White);
 			GridStroke = new SolidColorBrush(Colors.Gray);
 			ScrollbarColor = new SolidColorBrush(Colors.Blue);
+			InfoPanelLabelsBackground = new SolidColorBrush(Colors.Black);
+			InfoPanelValuesBackground = new SolidColorBrush(Colors.Black);
 			UpColor = Colors.Lime;
 			DownColor = Colors.Red;
 			InfoPanelFontFamily = new FontFamily("Segoe UI");
