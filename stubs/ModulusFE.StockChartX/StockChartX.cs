@@ -316,11 +316,19 @@ namespace ModulusFE
 			return new List<BarData>(PrimaryBars);
 		}
 
+		// Each bar takes the place of the primary symbol's bar of its date, or joins them.
 		public void UpdateOHLCVData(List<BarData> list)
 		{
 			List<BarData> bars = PrimaryBars;
-			bars.Clear();
-			bars.AddRange(list);
+			foreach (BarData bar in list)
+			{
+				int nIndex = bars.FindIndex(b => b.TradeDate == bar.TradeDate);
+				if (nIndex >= 0)
+					bars[nIndex] = bar;
+				else
+					bars.Add(bar);
+			}
+			bars.Sort((a, b) => a.TradeDate.CompareTo(b.TradeDate));
 		}
 
 		public DateTime? GetTimestampByIndex(int nIndex)
@@ -366,13 +374,14 @@ namespace ModulusFE
 
 		public void ZoomIn(int nRecords)
 		{
-			_nVisible = Math.Max(1, VisibleRecordCount - nRecords);
+			if (nRecords > 0)
+				_nVisible = Math.Max(1, VisibleRecordCount - nRecords);
 		}
 
 		public void ZoomOut(int nRecords)
 		{
 			_nFirst = FirstVisibleRecord - nRecords;
-			_nVisible = Math.Min(RecordCount, VisibleRecordCount + nRecords);
+			_nVisible = Math.Max(_nVisible, VisibleRecordCount + nRecords);
 		}
 
 		public void UpdateScrollbarHistory()
