@@ -58,10 +58,6 @@ namespace ModulusFE
 		internal readonly List<ChartPanel> _panels = new List<ChartPanel>();
 		internal readonly List<Series> _series = new List<Series>();
 		private readonly Dictionary<string, List<BarData>> _bars = new Dictionary<string, List<BarData>>();
-		private readonly List<Indicator> _indicators = new List<Indicator>();
-		private readonly Dictionary<string, SymbolType> _symbolObjects = new Dictionary<string, SymbolType>();
-		private readonly Dictionary<int, Brush> _barBrushes = new Dictionary<int, Brush>();
-		private readonly Dictionary<int, double> _priceStyleParams = new Dictionary<int, double>();
 		private int _nFirst = int.MaxValue;   // clamped on reading, so the newest bars show
 		private int _nVisible = 100;
 		private int _nFirstSaved = int.MaxValue, _nVisibleSaved = 100;
@@ -257,9 +253,6 @@ namespace ModulusFE
 			_panels.Clear();
 			_series.Clear();
 			_bars.Clear();
-			_indicators.Clear();
-			_symbolObjects.Clear();
-			_barBrushes.Clear();
 			_nFirst = int.MaxValue;
 		}
 		#endregion
@@ -464,21 +457,6 @@ namespace ModulusFE
 			}
 		}
 
-		public void AddSymbolObject(SymbolType type, string strKey)
-		{
-			_symbolObjects[strKey] = type;
-		}
-
-		public void BarBrush(int nRecord, Brush brush)
-		{
-			_barBrushes[nRecord] = brush;
-		}
-
-		public void SetPriceStyleParam(int nParam, double dValue)
-		{
-			_priceStyleParams[nParam] = dValue;
-		}
-
 		public Indicator CreateIndicator(IndicatorType type, string strKey, StockChartX chart, bool bUserParams)
 		{
 			return new Indicator { IndicatorType = type, IndicatorKey = strKey };
@@ -488,10 +466,7 @@ namespace ModulusFE
 		public bool AddIndicator(Indicator indicator)
 		{
 			indicator.Panel = AddNewPanel();
-			if (indicator.Panel == null)
-				return false;
-			_indicators.Add(indicator);
-			return true;
+			return indicator.Panel != null;
 		}
 		#endregion
 
@@ -595,6 +570,9 @@ namespace ModulusFE
 		public void RefreshLineStudies() { }
 		public void UpdateIndicatorSources() { }
 		public void ResetYScale(int nPanel) { }
+		public void AddSymbolObject(SymbolType type, string strKey) { }
+		public void BarBrush(int nRecord, Brush brush) { }
+		public void SetPriceStyleParam(int nParam, double dValue) { }
 		#endregion
 	}
 }
