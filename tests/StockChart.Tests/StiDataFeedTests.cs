@@ -13,6 +13,7 @@ namespace StockChart.Tests
 	{
 		private readonly FakeBase _base = new FakeBase();
 		private readonly RecordingClient _client = new RecordingClient();
+		private readonly ThreadContext _context = new ThreadContext();
 		private StiDataFeed _feed;
 
 		public void Dispose()
@@ -21,9 +22,19 @@ namespace StockChart.Tests
 			_base.Dispose();
 		}
 
+		// Made on a context that runs posts in order on one thread, as the window's dispatcher does.
 		private void Connect()
 		{
-			_feed = new StiDataFeed(_base.Port, _client);
+			var previous = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(_context);
+			try
+			{
+				_feed = new StiDataFeed(_base.Port, _client);
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(previous);
+			}
 			_base.Accept();
 		}
 
@@ -191,21 +202,11 @@ namespace StockChart.Tests
 		[Fact]
 		public void Callbacks_run_on_the_synchronization_context_the_feed_was_created_on()
 		{
-			var context = new ThreadContext();
-			var previous = SynchronizationContext.Current;
-			SynchronizationContext.SetSynchronizationContext(context);
-			try
-			{
-				Connect();
-			}
-			finally
-			{
-				SynchronizationContext.SetSynchronizationContext(previous);
-			}
+			Connect();
 			_base.Write("RESTORE\n");
 
 			var call = _client.Next();
-			Assert.Equal(context.ThreadId, call.ThreadId);
+			Assert.Equal(_context.ThreadId, call.ThreadId);
 			Assert.NotEqual(_feed.ThreadID, call.ThreadId);
 		}
 
