@@ -194,6 +194,8 @@ namespace StockChart
         {
             InitChart();
             HandleSettingChange();
+            if (_dataFeed == null)
+                return;
             if (!string.IsNullOrEmpty(_strSymbolArg))
             {
                 ChangePrimarySymbol(_strSymbolArg, true);
@@ -233,7 +235,7 @@ namespace StockChart
             _stockChartX.ClearAll();
 
             // Without a server port there is no data feed, so setup stops here; _dataFeed stays
-            // null and later calls through it throw.
+            // null and Window_Loaded asks for no symbol.
             if (_nServerPort == 0)
             {
                 MessageBox.Show("ServerPort not specified", "Error");
@@ -743,6 +745,8 @@ namespace StockChart
         {
             TrendLine lineStudy = (TrendLine)_stockChartX.CreateLineStudy(LineStudy.StudyTypeEnum.TrendLines, Guid.NewGuid().ToString(), Brushes.Red, 0);
             Series highSeries = _stockChartX.GetSeriesByName(_stockChartX.Symbol + ".open");
+            if (highSeries == null)
+                return;
             double dMin = highSeries.Min;
             double dMax = highSeries.Max;
             // The line runs from x 2.5 to two records before the end, rising from 25% to 75% of
@@ -1069,7 +1073,7 @@ namespace StockChart
             // would write an empty layout.
             if (_stockChartX.Symbol != null)
             {
-                if (_dataFeed._bActive)
+                if (_dataFeed != null && _dataFeed._bActive)
                 {
                     _dataFeed.UnsubscribeAll();
                 }
@@ -1081,7 +1085,7 @@ namespace StockChart
                 }
                 _stockChartX.SaveLineStudies("linestudies.xml");
             }
-            if (_dataFeed._bActive)
+            if (_dataFeed != null && _dataFeed._bActive)
             {
                 _dataFeed.Shutdown();
             }
@@ -1457,12 +1461,11 @@ namespace StockChart
         // handle stock info
         public void OnStockInfo(StockInfo si)
         {
-            // GetSeriesByName returns the "last" series; a reply for a symbol with no such series
-            // leaves series null and the next line throws.
+            // GetSeriesByName returns the "last" series, or null when the symbol has none.
             var series = _stockChartX.GetSeriesByName(si.m_strSym + ".last");
 
             // only do this if its an overlay symbol
-            if (si.m_strSym != series.Panel.OverlaySymbol)
+            if (series != null && si.m_strSym != series.Panel.OverlaySymbol)
             {
                 series.Panel.StockData = si;
                 series.Panel.Paint();
@@ -1493,6 +1496,7 @@ namespace StockChart
                     _strCurLinkSym = li.m_strSym;
                     if (!_bStartLinkClicked)
                         return;
+                    _bStartLinkClicked = false;
                     _stockChartX.LinkGroup = _nCurLinkGroup;
                     UpdateTitle();
                     break;
