@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace StockChart.Dialogs
 {
 	/// <summary>
-	/// Interaction logic for ScollbarHeightDlg.xaml
+	/// Interaction logic for ScrollbarHeightDlg.xaml
 	/// </summary>
 	public partial class ScrollbarHeightDlg
 	{
