@@ -388,11 +388,11 @@ namespace StockChart
         /// 5 and an integer volume in column 6; prices parse with US culture so '.' is the decimal
         /// point.
         /// </summary>
-        private BarData RecordParser_1(string line)
+        private BarData RecordParser(string line)
         {
             if (string.IsNullOrEmpty(line)) throw new ArgumentNullException("line");
             var columns = line.Split(',');
-            var record = new BarData
+            return new BarData
             {
                 TradeDate = new DateTime(Convert.ToInt32(columns[1].Substring(0, 4)), Convert.ToInt32(columns[1].Substring(4, 2)), Convert.ToInt32(columns[1].Substring(6, 2))),
                 OpenPrice = Convert.ToDouble(columns[2], ciUS),
@@ -401,7 +401,6 @@ namespace StockChart
                 ClosePrice = Convert.ToDouble(columns[5], ciUS),
                 Volume = Convert.ToInt32(columns[6])
             };
-            return record;
         }
 
         private static double? ParseNullDouble(string s)
@@ -2041,7 +2040,6 @@ namespace StockChart
         private void miInfoPanelFont_Click(object sender, RoutedEventArgs e)
         {
             FontChooser dlg = new FontChooser();
-            dlg.Owner = this;
             dlg.Owner = this;
             dlg.SelectedFontFamily = _stockChartX.InfoPanelFontFamily;
             dlg.SelectedFontSize = _stockChartX.InfoPanelFontSize;
