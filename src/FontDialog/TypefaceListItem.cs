@@ -24,10 +24,9 @@ namespace FontDialog
 			FontWeight = typeface.Weight;
 			FontStyle = typeface.Style;
 			FontStretch = typeface.Stretch;
-			string displayName = _displayName;
 
-			Text = displayName;
-			ToolTip = displayName;
+			Text = _displayName;
+			ToolTip = _displayName;
 			// Symbol-font names are drawn in the message font so they stay readable.
 			if (FontFamilyListItem.IsSymbolFont(typeface.FontFamily))
 			{

@@ -32,11 +32,9 @@ namespace StockChart.Dialogs
 			// Only hours, minutes and seconds are copied, so any days part is dropped. The "h:mm
 			// tt" format drops seconds, so 13:30:45 shows as "1:30 PM".
 			DateTime dt = new DateTime(1, 1, 1, StartTime.Hours, StartTime.Minutes, StartTime.Seconds);
-			string str = dt.ToString("h:mm tt");
-			m_tpStart.Text = str;
+			m_tpStart.Text = dt.ToString("h:mm tt");
 			dt = new DateTime(1, 1, 1, EndTime.Hours, EndTime.Minutes, EndTime.Seconds);
-			str = dt.ToString("h:mm tt");
-			m_tpEnd.Text = str;
+			m_tpEnd.Text = dt.ToString("h:mm tt");
 
 			m_cbTimeRange.IsChecked = TimeRangeEnabled;
 		}
